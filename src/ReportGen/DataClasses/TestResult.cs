@@ -1,0 +1,12 @@
+namespace ReportGen.DataClasses
+{
+    public enum TestResult
+    {
+        Unexecuted,
+        Pass,
+        Fail,
+        Incomplete,
+        Unsupported
+        
+    }
+}
