@@ -56,7 +56,7 @@ namespace WelvoFen
 		//------------------------------------------------
 		//!Write message to LOGFILE and STDOUT
 		//------------------------------------------------
-		public void WriteLine(string sMsg, bool bIsVerboseMsg)
+		public void WriteLine(string sMsg, bool bIsVerboseMsg = false)
 		{
 			DateTime dt = DateTime.Now;
 			if (sMsg==null || "" == sMsg.Trim()) return;

@@ -336,7 +336,7 @@ namespace ReportGen.CannedReports
         private void DoFeatureDetails()
         {
             // Use the added statements below to create group by ordering.
-            var groupby1 = _plr.Table.GroupJoin(_results.ResultsTable,
+            var groupby1 = _plr.Table.GroupJoin(_results.Table,
                                                 plr => new { Module = plr.TestModule, Case = plr.TestCase.ToUpper() },
                                                 rs => new { Module = rs.Suite, Case = rs.Function.ToUpper() },
                                                 (plr, outer) => new { plr, outer });
@@ -356,7 +356,7 @@ namespace ReportGen.CannedReports
 
             foreach (var descproc in groupbymodule2)
             {
-                if (_results.ResultsTable.Where(rs => descproc.TestCase.ToUpper() == rs.Function.ToUpper() && descproc.TestModule == rs.Suite).ToList().Count != 1)
+                if (_results.Table.Where(rs => descproc.TestCase.ToUpper() == rs.Function.ToUpper() && descproc.TestModule == rs.Suite).ToList().Count != 1)
                 {
                     continue;
                 }
