@@ -19,7 +19,7 @@ namespace ReportGen.DataClasses
       private string _sortName;
       private TestResult _result;
       private bool _isKnown;
-      private string _issue;
+      private string _issue = "";
       private clsPLR PLR;
       private clsPVSModMap MAP;
       #endregion //Member Variables
