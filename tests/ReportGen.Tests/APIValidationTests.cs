@@ -107,6 +107,26 @@ namespace ReportGen.Tests
         }
 
         [Fact]
+        public void OatTestWithoutStatusIsIncompleteAndTheNextTestKeepsItsStatusAndALogSuiteIsTrimmed()
+        {
+            Helpers.NewHome();
+            WriteKit();
+            clsPVSModMap map = new clsPVSModMap("manifest.xml", "map.xml");
+            File.WriteAllText("crash.oat", "@#oatmod\nTimeStamp: 2026-12-01 12:00:00\n@#oatmod:Check1\nsome output\n" +
+                "@#oatmod:Check2\nSTATUS: SUCCESS\n@#oatmod:Check3\nSTATUS: FAILED\n");
+            File.WriteAllText("result.oat", "@#ModThree\n@#ModThree:Test1\nSTATUS: SUCCESS\n@#ModThree:Test2\nsome text\nRESULT: FAILED\n");
+            File.WriteAllText("Zeta.log", "Suite: Zeta\nTest: One\nResult: Pass\n");
+
+            clsTestResults results = new clsTestResults("crash.oat", ref map);
+            results.Import("result.oat");
+            results.Import("Zeta.log");
+
+            Assert.Equal("Unknown/Unknown/oatmod/oatmod_Check1=Incomplete\nUnknown/Unknown/oatmod/oatmod_Check2=Passed\n" +
+                "Unknown/Unknown/oatmod/oatmod_Check3=Failed\nFamB/FeatC/ModThree/ModThree_Test1=Passed\n" +
+                "FamB/FeatC/ModThree/ModThree_Test2=Incomplete\nUnknown/Unknown/Zeta/One=Passed", Rows(results));
+        }
+
+        [Fact]
         public void MapGivesEachModulesFeatureAndKeystoneDependency()
         {
             Helpers.NewHome();

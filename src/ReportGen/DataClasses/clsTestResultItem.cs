@@ -595,7 +595,7 @@ namespace ReportGen.DataClasses
                bool startSummary = false;
                string family = "", subfamily = "";
 
-               suite = stream.Substring(stream.IndexOf(' '));
+               suite = stream.Substring(stream.IndexOf(' ')).Trim();
                suite = FixSuite(suite, out family, out subfamily);
 
                while ((stream = reader.ReadLine()) != null)
@@ -854,7 +854,7 @@ namespace ReportGen.DataClasses
                      // Recovering from the crash and proceeding to the testcase
                      if (stream.StartsWith("@#" + testcase + ":"))
                      {
-                        break;
+                        continue;
                      }
                      else
                      {
@@ -873,7 +873,7 @@ namespace ReportGen.DataClasses
 
                      // Testcase had a crash at the last testcase.
                      incomplete++;
-                     logPart = stream;
+                     logPart = "";
                      break;
                   }
                } // End while
