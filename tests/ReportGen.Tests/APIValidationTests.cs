@@ -94,15 +94,17 @@ namespace ReportGen.Tests
             File.WriteAllText("run2.xml", "<TestRunLog><TestSuite name=\"ModTwo\"><TestFunction name=\"ModTwo_Run\">" +
                 "<TestFunctionStatus status=\"failed\"/></TestFunction></TestSuite></TestRunLog>");
             File.WriteAllText("run.oat", "@#ModThree\nTimeStamp: 2026-01-01 12:00:00\n@#ModThree: Test1\nSTATUS: UNSUPPORTED\n@#ModThree: Test2\n");
+            File.WriteAllText("ModTwo.xml", "<TestRunLog/><TestRunLog/>");
 
             clsTestResults results = new clsTestResults("run1.log", ref map);
-            foreach (string file in new[] { "run2.ctf", "run1.xml", "run2.xml", "run.oat" })
+            foreach (string file in new[] { "run2.ctf", "run1.xml", "run2.xml", "run.oat", "ModTwo.xml" })
                 results.Import(file);
 
             Assert.Equal("FamA/FeatA/ModOne/ModOne_Init=Passed\nFamA/FeatA/ModOne/ModOne_Read=Passed\n" +
                 "FamA/FeatA/ModOne/ModOne_Write=Unsupported\nFamA/FeatA/ModOne/ModOne_Close=Unsupported\n" +
                 "FamA/FeatB/ModTwo/ModTwo_Start=Passed\nFamA/FeatB/ModTwo/ModTwo_Run=Failed\n" +
                 "FamB/FeatC/ModThree/ModThree_Test1=Unsupported\nFamB/FeatC/ModThree/ModThree_Test2=Incomplete", Rows(results));
+            Assert.Equal("ModTwo crashed 1", results.SummaryTable.Last().Suite + " crashed " + results.SummaryTable.Last().Crashed);
             Assert.Throws<System.Exception>(() => results.Import("run.txt"));
         }
 
@@ -116,14 +118,18 @@ namespace ReportGen.Tests
                 "@#oatmod:Check2\nSTATUS: SUCCESS\n@#oatmod:Check3\nSTATUS: FAILED\n");
             File.WriteAllText("result.oat", "@#ModThree\n@#ModThree:Test1\nSTATUS: SUCCESS\n@#ModThree:Test2\nsome text\nRESULT: FAILED\n");
             File.WriteAllText("Zeta.log", "Suite: Zeta\nTest: One\nResult: Pass\n");
+            File.WriteAllText("modules.oat", "@#ModOne\n@#ModOne: Check\nsome output\n@#ModTwo: Go\nSTATUS: SUCCESS\n" +
+                "@#ModThree\n@#ModThree: Test9\nSTATUS: FAILED\n");
 
             clsTestResults results = new clsTestResults("crash.oat", ref map);
             results.Import("result.oat");
             results.Import("Zeta.log");
+            results.Import("modules.oat");
 
             Assert.Equal("Unknown/Unknown/oatmod/oatmod_Check1=Incomplete\nUnknown/Unknown/oatmod/oatmod_Check2=Passed\n" +
                 "Unknown/Unknown/oatmod/oatmod_Check3=Failed\nFamB/FeatC/ModThree/ModThree_Test1=Passed\n" +
-                "FamB/FeatC/ModThree/ModThree_Test2=Incomplete\nUnknown/Unknown/Zeta/One=Passed", Rows(results));
+                "FamB/FeatC/ModThree/ModThree_Test2=Incomplete\nUnknown/Unknown/Zeta/One=Passed\nFamA/FeatA/ModOne/ModOne_Check=Incomplete\n" +
+                "FamA/FeatB/ModTwo/ModTwo_Go=Passed\nFamB/FeatC/ModThree/ModThree_Test9=Failed", Rows(results));
         }
 
         [Fact]
@@ -140,6 +146,11 @@ namespace ReportGen.Tests
                 "FamB/Unknown/ModThree/Test1<", "FamB/Unknown/ModThree/Test2<Test1" },
                 map.Table.Select(m => m.Family + "/" + m.Feature + "/" + m.Module + "/" + m.Test + "<" + m.DependsOn));
             Assert.Equal("ModThree_Test000002", map.Table.Last().SortName);
+
+            string ctf = Path.Combine("kit", "FamA", "ModTwo", "CTFModule.xml");
+            File.WriteAllText(ctf, File.ReadAllText(ctf).Replace("KEYSTONE=\"1\"", "KEYSTONE=\"0\""));
+            Assert.Equal(new[] { "ModTwo_Start<", "ModTwo_Run<", "ModTwo_Stop<" },
+                new clsPVSModMap("manifest.xml", "partial.xml").Table.Where(m => m.Module == "ModTwo").Select(m => m.Test + "<" + m.DependsOn));
         }
 
         [Fact]

@@ -83,6 +83,10 @@ namespace ReportGen.Tests
             File.WriteAllText("done.log", "Suite: Base64\nTime: 2026-01-01 10:00:00\nTest: Decode1| - KI-7~Wrong\nResult: Fail\nTest: Short|x y\nResult: Pass\n" +
                 "Base64 Result Summary:\nBase64 # Tests: 5\nBase64 # Pass: 3\nBase64 # Fail: 1\nBase64 # Unsupported: 1\nend\n");
             File.WriteAllText("crash.log", "Suite: Base64\nTest: Short\nResult: Pass\nTest: Extra\n");
+            File.WriteAllText("two.log", "Suite: Other\nTest: X1| - KI-9\nResult: Fail\nOther Result Summary:\nOther # Fail: 1\n" +
+                "Suite: Base64\nTest: Decode1\nResult: Pass\n");
+            Func<clsTestResultSummaryItem, string> summary = s => s.Suite + " " + s.Total + " " + s.Passed + "/" + s.Failed + "/" + s.Unsupported +
+                " known " + s.Known + " crashed " + s.Crashed + " " + s.Completed;
 
             clsTestResults results = new clsTestResults("done.log", ref plr);
             results.Import("crash.log");
@@ -90,8 +94,11 @@ namespace ReportGen.Tests
             Assert.Equal(new[] { "Decode1=Failed,known KI-7~Wrong", "Short_x y=Passed,", "Short=Passed,", "Extra=Incomplete," },
                 results.Table.Select(r => r.Function + "=" + r.ResultText + "," + (r.IsKnown ? "known " : "") + r.Issue));
             Assert.Equal(new[] { "Base64 5 3/1/1 known 1 crashed 0 True", "Base64 0 1/1/0 known 0 crashed 1 False" },
-                results.SummaryTable.Select(s => s.Suite + " " + s.Total + " " + s.Passed + "/" + s.Failed + "/" + s.Unsupported +
-                    " known " + s.Known + " crashed " + s.Crashed + " " + s.Completed));
+                results.SummaryTable.Select(summary));
+
+            clsTestResults two = new clsTestResults("two.log", ref plr);
+            Assert.Equal(new[] { "Other/X1", "Base64/Decode1" }, two.Table.Select(r => r.Suite + "/" + r.Function));
+            Assert.Equal(new[] { "Other 0 0/1/0 known 1 crashed 0 True", "Base64 0 1/0/0 known 0 crashed 1 False" }, two.SummaryTable.Select(summary));
         }
     }
 }

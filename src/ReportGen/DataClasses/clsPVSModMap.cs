@@ -188,9 +188,9 @@ namespace ReportGen.DataClasses
                         try
                         {
                             string tmpKeystone = node.Attributes.GetNamedItem("KEYSTONE").Value;
-                            keystone = node.Attributes.GetNamedItem("NAME").Value;
                             if ("1" == tmpKeystone)
                             {
+                                keystone = node.Attributes.GetNamedItem("NAME").Value;
                                 break; // found the keystone endo the loop
                             }
                         }

@@ -338,6 +338,7 @@ namespace ReportGen.DataClasses
       {
          Crashed = 0;
          Suite = suite;
+         Stamp = stamp;
          Completed = completed;
          Counted = count;
          Known = known;
@@ -371,6 +372,7 @@ namespace ReportGen.DataClasses
       {
          Crashed = 0;
          Suite = suite;
+         Stamp = stamp;
          Completed = completed;
          Counted = count;
          Total = count;
@@ -586,10 +588,11 @@ namespace ReportGen.DataClasses
          while ((stream = reader.ReadLine()) != null)
          {
             stream = stream.Trim();
-            if (stream.StartsWith("Suite:"))
+            while (stream != null && stream.StartsWith("Suite:"))
             {
                summaryExists = false;
                Count = 0;
+               totalPassed = 0; totalFailed = 0; totalUnsupported = 0; known = 0;
                string logPart = "", summaryPart = "";
                bool testExists = false;
                bool startSummary = false;
@@ -663,6 +666,12 @@ namespace ReportGen.DataClasses
                      summaryPart = "";
                      startSummary = false;
                   }
+
+                  if (stream.StartsWith("Suite:"))
+                  {
+                     // The next suite begins; the outer loop takes it
+                     break;
+                  }
                }
 
                if ("" != logPart)
@@ -722,7 +731,7 @@ namespace ReportGen.DataClasses
             // Invalid file; Probably because more than one TestRunLog exists.  
             // Record as crashed
             string[] Fileparts = source.Name.Split('_');
-            suite = source.Name.Substring(source.Name.IndexOf(Fileparts[1]));
+            suite = Fileparts.Length > 1 ? source.Name.Substring(source.Name.IndexOf(Fileparts[1])) : source.Name;
             suite = FixSuite(suite, out family, out subfamily);
 
             clsTestResultSummaryItem items = new clsTestResultSummaryItem();
@@ -859,8 +868,13 @@ namespace ReportGen.DataClasses
                      else
                      {
                         string[] hash = stream.Split('#');
-                        testcase = hash[1].Trim();
+                        testcase = hash[1].Split(':')[0].Trim();
                         suite = FixSuite(testcase, out family, out subfamily);
+                        if (stream.StartsWith("@#" + testcase + ":"))
+                        {
+                           // A testcase of another module; proceed to its STATUS
+                           continue;
+                        }
                         break;
                      }
                   }
@@ -881,7 +895,8 @@ namespace ReportGen.DataClasses
             else if (stream.StartsWith("@#"))
             {
                string[] dotted = stream.Split('#');
-               suite = FixSuite(dotted[1].Trim(), out family, out subfamily);
+               testcase = dotted[1].Trim();
+               suite = FixSuite(testcase, out family, out subfamily);
             }
          } // Loop exhausted the file.
 
