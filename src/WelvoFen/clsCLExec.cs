@@ -13,6 +13,7 @@ namespace WelvoFen
         string _stdout = "";
         string _stderr = "";
         string _output = "";
+        object _lock = new object();
 
 
 
@@ -60,42 +61,50 @@ namespace WelvoFen
             {
                 con.WriteLine(cmd + " " + args, true);
             }
-            Process myProcess = new Process();
-            myProcess.StartInfo.FileName = cmd;
-            myProcess.StartInfo.Arguments = args;
-            myProcess.StartInfo.UseShellExecute = false;
-            myProcess.StartInfo.CreateNoWindow = true;
-            myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            myProcess.StartInfo.RedirectStandardOutput = true;
-            myProcess.StartInfo.RedirectStandardError = true;
-            myProcess.Start();
+            using (Process myProcess = new Process())
+            {
+                myProcess.StartInfo.FileName = cmd;
+                myProcess.StartInfo.Arguments = args;
+                myProcess.StartInfo.UseShellExecute = false;
+                myProcess.StartInfo.CreateNoWindow = true;
+                myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                myProcess.StartInfo.RedirectStandardOutput = true;
+                myProcess.StartInfo.RedirectStandardError = true;
+                myProcess.Start();
 
-            myProcess.OutputDataReceived += new DataReceivedEventHandler(pProcess_OutputDataReceived);
-            myProcess.ErrorDataReceived += new DataReceivedEventHandler(pProcess_ErrorDataReceived);
+                myProcess.OutputDataReceived += new DataReceivedEventHandler(pProcess_OutputDataReceived);
+                myProcess.ErrorDataReceived += new DataReceivedEventHandler(pProcess_ErrorDataReceived);
 
-            myProcess.BeginErrorReadLine();
-            myProcess.BeginOutputReadLine();
+                myProcess.BeginErrorReadLine();
+                myProcess.BeginOutputReadLine();
 
-            myProcess.WaitForExit();
+                myProcess.WaitForExit();
+            }
         }
 
         private void pProcess_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            _stderr = _stderr + e.Data + "\n";
-            Output = Output + e.Data + "\n";
-            if (con != null)
+            lock (_lock)
             {
-                con.WriteLine(e.Data, false);
+                _stderr = _stderr + e.Data + "\n";
+                Output = Output + e.Data + "\n";
+                if (con != null)
+                {
+                    con.WriteLine(e.Data, false);
+                }
             }
         }
 
         private void pProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-            _stdout = _stdout + e.Data + "\n";
-            Output = Output + e.Data + "\n";
-            if (con != null)
+            lock (_lock)
             {
-                con.WriteLine(e.Data, true);
+                _stdout = _stdout + e.Data + "\n";
+                Output = Output + e.Data + "\n";
+                if (con != null)
+                {
+                    con.WriteLine(e.Data, true);
+                }
             }
         }
     }

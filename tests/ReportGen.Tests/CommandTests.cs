@@ -66,6 +66,14 @@ namespace ReportGen.Tests
         }
 
         [Fact]
+        public void ExecKeepsEveryLineTheCommandWritesToBothStreams()
+        {
+            clsCLExec cl = new clsCLExec(null);
+            cl.Exec("sh", "-c \"seq 1 5000 & seq 1 5000 >&2; wait\"");
+            Assert.Equal(10000, cl.Output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length);
+        }
+
+        [Fact]
         public void IniParserRoundTripsAddRemoveSaveAndSaveAs()
         {
             string file = Path.Combine(Helpers.NewHome(), "round.ini");
