@@ -342,17 +342,7 @@ namespace ReportGen.CannedReports
 				curSelection.InsertAfter( rowText );
 
 				wordTable = curSelection.ConvertToTable( Separator: "\t", Format: WdTableFormat.wdTableFormatSimple3, AutoFitBehavior: 0 );
-				object arg2 = (int)3;
-				object arg3 = true;
-				object arg4 = true;
-				object arg5 = System.Reflection.Missing.Value;
-				object arg6 = System.Reflection.Missing.Value;
-				object arg7 = System.Reflection.Missing.Value;
-				object arg8 = System.Reflection.Missing.Value;
-				object arg9 = System.Reflection.Missing.Value;
-				object arg10 = System.Reflection.Missing.Value;
-				object arg11 = System.Reflection.Missing.Value;
-				wordTable.AutoFormat( ref arg2, ref arg5, ref arg6, ref arg7, ref arg8, ref arg9, ref arg3, ref arg10, ref arg4, ref arg11 );
+				wordTable.AutoFormat( Format: 3, ApplyLastRow: true, ApplyLastColumn: true );
 
 				EchoDot(false);
 			}
@@ -415,17 +405,7 @@ namespace ReportGen.CannedReports
 				curSelection.InsertAfter( rowText );
 
 				wordTable = curSelection.ConvertToTable( Separator: "\t", Format: WdTableFormat.wdTableFormatSimple3, AutoFitBehavior: 0 );
-				object arg2 = (int)3;
-				object arg3 = true;
-				object arg4 = true;
-				object arg5 = System.Reflection.Missing.Value;
-				object arg6 = System.Reflection.Missing.Value;
-				object arg7 = System.Reflection.Missing.Value;
-				object arg8 = System.Reflection.Missing.Value;
-				object arg9 = System.Reflection.Missing.Value;
-				object arg10 = System.Reflection.Missing.Value;
-				object arg11 = System.Reflection.Missing.Value;
-				wordTable.AutoFormat( ref arg2, ref arg5, ref arg6, ref arg7, ref arg8, ref arg9, ref arg3, ref arg10, ref arg4, ref arg11 );
+				wordTable.AutoFormat( Format: 3, ApplyLastRow: true, ApplyLastColumn: true );
 
 				EchoDot(false);
 				i++;
@@ -662,17 +642,7 @@ namespace ReportGen.CannedReports
 				curSelection.InsertAfter( rowText );
 
 				wordTable = curSelection.ConvertToTable( Separator: "\t", Format: WdTableFormat.wdTableFormatSimple3, AutoFitBehavior: 0 );
-				object arg2 = (int)3;
-				object arg3 = true;
-				object arg4 = true;
-				object arg5 = System.Reflection.Missing.Value;
-				object arg6 = System.Reflection.Missing.Value;
-				object arg7 = System.Reflection.Missing.Value;
-				object arg8 = System.Reflection.Missing.Value;
-				object arg9 = System.Reflection.Missing.Value;
-				object arg10 = System.Reflection.Missing.Value;
-				object arg11 = System.Reflection.Missing.Value;
-				wordTable.AutoFormat( ref arg2, ref arg5, ref arg6, ref arg7, ref arg8, ref arg9, ref arg3, ref arg10, ref arg4, ref arg11 );
+				wordTable.AutoFormat( Format: 3, ApplyLastRow: true, ApplyLastColumn: true );
 
 				EchoDot(false);
 			}
