@@ -44,8 +44,8 @@ namespace ReportGen.CannedReports
 			{
 				curSelection = _wordapp.Selection;
 
-				object arg = (int)0;
-				curSelection.Collapse( ref arg );
+				object collapseEnd = 0;
+				curSelection.Collapse( ref collapseEnd );
 
 				curSelection.InsertAfter( rowText );
 

@@ -336,8 +336,8 @@ namespace ReportGen.CannedReports
 				string rowText = curName + "\t ";
 				curSelection = _wordapp.Selection;
 
-				object arg = (int)0;
-				curSelection.Collapse( ref arg );
+				object collapseEnd = 0;
+				curSelection.Collapse( ref collapseEnd );
 
 				curSelection.InsertAfter( rowText );
 
@@ -399,8 +399,8 @@ namespace ReportGen.CannedReports
 				string rowText = name + "\t" + values[i].ToString();
 				curSelection = _wordapp.Selection;
 
-				object arg = (int)0;
-				curSelection.Collapse(ref arg);
+				object collapseEnd = 0;
+				curSelection.Collapse(ref collapseEnd);
 
 				curSelection.InsertAfter( rowText );
 
@@ -439,18 +439,18 @@ namespace ReportGen.CannedReports
 			var rows = from rec in mods.Distinct() select rec;
 
 			string curFamily = "";
+			object collapseEnd = 0;
+			object preserveFormatting = false;
 			foreach (var row in rows)
 			{
 				Selection curSelection = _wordapp.Selection;
 				if ( "" != curFamily )
 				{
-					object arg = (int)0;
-					curSelection.Collapse(ref arg);
+					curSelection.Collapse(ref collapseEnd);
 
 					curSelection.InsertAfter( "\r\n" );
 	
-					object arg2 = (int)0;
-					curSelection.Collapse(ref arg2);
+					curSelection.Collapse(ref collapseEnd);
 
 					curSelection.InsertAfter( "XXX" );
 
@@ -460,21 +460,18 @@ namespace ReportGen.CannedReports
 				Range rAdd = curSelection.Range;
 				rAdd.Select();
 
-				object arg4 = row.Family;
-				object arg5 = false;
-				Field fName = _worddoc.Fields.Add( Range: rAdd, Text: ref arg4, PreserveFormatting: ref arg5 );
+				object familyCode = row.Family;
+				Field fName = _worddoc.Fields.Add( Range: rAdd, Text: ref familyCode, PreserveFormatting: ref preserveFormatting );
 				fName.Select();
 
 				curSelection = _wordapp.Selection;
 				Range rEnsure = curSelection.Range;
 				rEnsure.Select();
-				object arg6 = (int)0;
-				curSelection.Collapse(ref arg6);
+				curSelection.Collapse(ref collapseEnd);
 
 				curSelection.InsertAfter( "\r\n" );
 
-				object arg8 = (int)0;
-				curSelection.Collapse(ref arg8);
+				curSelection.Collapse(ref collapseEnd);
 
 				curSelection.InsertAfter( "XXX" );
 
@@ -484,21 +481,18 @@ namespace ReportGen.CannedReports
 				rAdd = curSelection.Range;
 				rAdd.Select();
 
-				object arg10 = row.Family + "_Failed";
-				object arg11 = false;
-				Field fFailures = _worddoc.Fields.Add( Range: rAdd, Text: ref arg10, PreserveFormatting: ref arg11 );
+				object failedCode = row.Family + "_Failed";
+				Field fFailures = _worddoc.Fields.Add( Range: rAdd, Text: ref failedCode, PreserveFormatting: ref preserveFormatting );
 				fFailures.Select();
 
 				curSelection = _wordapp.Selection;
 				rEnsure = curSelection.Range;
 				rEnsure.Select();
-				object arg12 = (int)0;
-				curSelection.Collapse(ref arg12);
+				curSelection.Collapse(ref collapseEnd);
 
 				curSelection.InsertAfter( "\r\n" );
 
-				object arg14 = (int)0;
-				curSelection.Collapse(ref arg14);
+				curSelection.Collapse(ref collapseEnd);
 
 				curSelection.InsertAfter( "XXX" );
 
@@ -508,9 +502,8 @@ namespace ReportGen.CannedReports
 				rAdd = curSelection.Range;
 				rAdd.Select();
 
-				object arg16 = row.Family + "_Unexecuted";
-				object arg17 = false;
-				Field fUnExecuted = _worddoc.Fields.Add( Range: rAdd, Text: ref arg16, PreserveFormatting: ref arg17 );
+				object unexecutedCode = row.Family + "_Unexecuted";
+				Field fUnExecuted = _worddoc.Fields.Add( Range: rAdd, Text: ref unexecutedCode, PreserveFormatting: ref preserveFormatting );
 				fUnExecuted.Select();
 
 				curSelection = _wordapp.Selection;
@@ -636,8 +629,8 @@ namespace ReportGen.CannedReports
 				string rowText = row + "\t" + High + "\t" + Medium + "\t" + Low + "\t" + nTotal;
 				curSelection = _wordapp.Selection;
 
-				object arg = (int)0;
-				curSelection.Collapse( ref arg );
+				object collapseEnd = 0;
+				curSelection.Collapse( ref collapseEnd );
 
 				curSelection.InsertAfter( rowText );
 

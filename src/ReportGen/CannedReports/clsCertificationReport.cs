@@ -312,8 +312,8 @@ namespace ReportGen.CannedReports
                     string outtext = item.Feature + "\t" + item.TestModule + "\t" + item.Class + "\t" +
                        valpass + "\t" + valfail + "\t" + valunsupported + "\t" + val_unexec+ "\t" + valblank + "\t" + valknown + "\t ";
                     selection = _wordapp.Selection;
-                    object opus = 0;
-                    selection.Collapse(ref opus);
+                    object collapseEnd = 0;
+                    selection.Collapse(ref collapseEnd);
                 selection.InsertAfter(outtext);
                 newTable = selection.ConvertToTable("\t", Type.Missing, Type.Missing, Type.Missing,
                                                                     Microsoft.Office.Interop.Word.WdTableFormat.
@@ -395,8 +395,8 @@ namespace ReportGen.CannedReports
                 }
                 
                 selection = _wordapp.Selection;
-                object opus = 0;
-                selection.Collapse(ref opus);
+                object collapseEnd = 0;
+                selection.Collapse(ref collapseEnd);
                 selection.InsertAfter(outtext);
 
                 newTable = selection.ConvertToTable();
