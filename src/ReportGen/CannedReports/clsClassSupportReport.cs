@@ -433,24 +433,13 @@ namespace ReportGen.CannedReports
 
                 errFile.Write(output);
                 selection = wapp.Selection;
-                object oTrue = 0;
-                selection.Collapse(ref oTrue);
+                object collapseEnd = 0;
+                selection.Collapse(ref collapseEnd);
                 selection.InsertAfter(output);
 
-                object o = ",";
-                object oBehaviour1 = Word.WdTableFormat.wdTableFormatSimple3;
-                table = selection.ConvertToTable(ref o, ref missing, ref missing, ref missing, ref oBehaviour1, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref oTrue, ref missing);
-                object r_f = 3;
-                object f_true = true;
-                object l_true = true;
-                object f_null = missing;
-                object l_null1 = missing;
-                object l_null2 = missing;
-                object l_null3 = missing;
-                object l_null4 = missing;
-                object l_null5 = missing;
-                object l_null7 = missing;
-                table.AutoFormat(ref r_f, ref f_null, ref l_null1, ref l_null2, ref l_null3, ref l_null4, ref f_true, ref l_null5, ref l_true, ref l_null7);
+                object commaSeparator = ",";
+                table = selection.ConvertToTable(ref commaSeparator, ref missing, ref missing, ref missing, ref tableFormat, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref autoFitBehavior, ref missing);
+                table.AutoFormat(ref format, ref borders, ref shading, ref font, ref color, ref headingRows, ref lastRow, ref firstColumn, ref lastColumn, ref autoFit);
 
                 tableRowCount.Add(table.Rows.Count);
 
