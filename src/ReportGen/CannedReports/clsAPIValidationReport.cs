@@ -543,17 +543,14 @@ namespace ReportGen.CannedReports
 					if ( familyRows.Count() != 0)
 					{
 						Selection selection = _wordapp.Selection;
-						string text = curFamily;
-						selection.Text = text;
+						selection.Text = curFamily;
 					}
 				}
 				EchoDot(false);
 			}
 
-			Microsoft.Office.Interop.Word.Table t = _summaryTable;
-			t.Cell(7, 2).Select();
-			Microsoft.Office.Interop.Word.Selection s = _wordapp.Selection;
-			s.Text = _totalUnexecuted.ToString();
+			_summaryTable.Cell(7, 2).Select();
+			_wordapp.Selection.Text = _totalUnexecuted.ToString();
 
 		}
 
