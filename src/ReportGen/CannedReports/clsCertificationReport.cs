@@ -273,29 +273,29 @@ namespace ReportGen.CannedReports
             selection.Rows.HeadingFormat = -1;
             foreach (var item in orderedtable)
             {
-                    var skipask = _results.SummaryTable.Where(sum => item.TestModule == sum.Suite).Select(sum => new { sum.Passed, sum.Failed, sum.Unsupported, sum.Known }).Distinct();
-                var countask = _plr.Table.Where(plr => plr.Feature == item.Feature && plr.TestModule == item.TestModule && plr.Class == item.Class).Select(plr => new { plr.Feature, plr.TestModule, plr.Class, plr.TestCase }).Distinct().Count();
+                    var summaries = _results.SummaryTable.Where(sum => item.TestModule == sum.Suite).Select(sum => new { sum.Passed, sum.Failed, sum.Unsupported, sum.Known }).Distinct();
+                var testCaseCount = _plr.Table.Where(plr => plr.Feature == item.Feature && plr.TestModule == item.TestModule && plr.Class == item.Class).Select(plr => new { plr.Feature, plr.TestModule, plr.Class, plr.TestCase }).Distinct().Count();
                 string valpass = "";
                 string valfail = "";
                 string valknown = "";
                 string valblank = " ";
                 string valunsupported = "";
                 int valcompared = 0;
-                if (skipask.Count() > 0)
+                if (summaries.Count() > 0)
                 {
-                    foreach (var summaryresults in skipask)
+                    foreach (var summaryresults in summaries)
                     {
                         valpass = summaryresults.Passed > 0 ? summaryresults.Passed.ToString() : " ";
                         valfail = summaryresults.Failed > 0 ? summaryresults.Failed.ToString() : " ";
                         valknown = summaryresults.Known > 0 ? summaryresults.Known.ToString() : " ";
                         valunsupported = summaryresults.Unsupported > 0 ? summaryresults.Unsupported.ToString() : " ";
-                        valcompared = countask - (int)(summaryresults.Passed + summaryresults.Failed + summaryresults.Unsupported);
+                        valcompared = testCaseCount - (int)(summaryresults.Passed + summaryresults.Failed + summaryresults.Unsupported);
                         break;
                     }
                 }
                 else
                 {
-                    valcompared = countask;
+                    valcompared = testCaseCount;
                 }
                 string val_unexec = valcompared.ToString();
                 if (valcompared < 0)
